@@ -1,0 +1,6 @@
+namespace Integration.Sensor.Models
+{
+    public delegate void LogOutput(string logMessage);
+
+
+}

@@ -1,0 +1,7 @@
+namespace Integration.Sensor.Models.Interface
+{
+    public interface IPixelCalibration
+    {
+        void RunPixelCalibration();
+    }
+}

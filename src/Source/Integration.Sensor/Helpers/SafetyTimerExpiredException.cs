@@ -1,0 +1,11 @@
+using System;
+
+namespace Integration.Sensor.Helpers
+{
+    public class SafetyTimerExpiredException : Exception
+    {
+        public SafetyTimerExpiredException(string message) : base(message)
+        {
+        }
+    }
+}
