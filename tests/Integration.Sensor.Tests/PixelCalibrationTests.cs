@@ -1,0 +1,51 @@
+using System;
+using FpcCCore.Imaging;
+using FpcCCore.Imaging.Interface;
+using Integration.Sensor.Data;
+using Integration.Sensor.Models;
+using SensorApiNet.Enums;
+using Xunit;
+
+namespace Integration.Sensor.Tests
+{
+    public class PixelCalibrationTests
+    {
+        private static IFpcBitmap Frame(Func<int, byte> rowValue)
+        {
+            var pixels = new byte[192 * 192];
+            for (var i = 0; i < pixels.Length; i++)
+            {
+                pixels[i] = rowValue(i / 192);
+            }
+            return new FpcBitmap(192, 192, pixels);
+        }
+
+        [Fact]
+        public void PerformanceCalculationsScoresAnEvenFrameNearZeroAndAGradientByItsSlope()
+        {
+            var performanceCalculations = new PerformanceCalculations();
+
+            var even = performanceCalculations.CalculatePerformanceIndicator(Frame(row => 100));
+            var gradient = performanceCalculations.CalculatePerformanceIndicator(Frame(row => (byte)row));
+
+            Assert.Equal(0, even.ImagePerformanceSum, 6);
+            Assert.Equal(191, gradient.Slope, 6);
+            Assert.True(gradient.ImagePerformanceSum > even.ImagePerformanceSum);
+        }
+
+        [Theory]
+        [InlineData(6.0, FpcPixelCalibrationProfile.Profile3)]
+        [InlineData(6.1, FpcPixelCalibrationProfile.Profile4)]
+        public void PixelCalibrationDecisionPicksTheLowestScoreUnlessAnyIsOverSix(double highestScore, FpcPixelCalibrationProfile expected)
+        {
+            var decision = new PixelCalibrationDecision();
+            var scores = new[] { 2, highestScore, 0.5, 1, 3 };
+            for (var i = 0; i < scores.Length; i++)
+            {
+                decision.Add((FpcPixelCalibrationProfile)i, new PerformanceIndicator(0, 0, 0, 0, scores[i]));
+            }
+
+            Assert.Equal(expected, decision.GetBestProfile());
+        }
+    }
+}
