@@ -1,7 +1,9 @@
 // Stand-in for the fingerprint sensor itself: a simulated device, not a driver. It computes 192 x 192 frames from
 // its current settings: a finger that the caller puts on (FingerContrast) gives a ridge pattern, no finger an even
 // background; each DAC offset step raises every pixel by a few grey levels, a higher pixel gain widens the spread
-// about the middle, seeded noise keeps runs repeatable, and values clip at 0 and 255.
+// about the middle, seeded noise keeps runs repeatable, and values clip at 0 and 255. Each calibration profile leaves
+// a gradient across the rows: none for the profile that the constructor names as this sensor's match, steeper the
+// further a profile is from it.
 using System;
 using FpcCCore;
 using FpcCCore.Imaging;
@@ -17,20 +19,25 @@ namespace SensorApiNet
     {
         private const int FrameSize = 192;
         private const byte StartDacOffset = 40;
-        private const double MiddleGreyLevel = 128;
+        private const double MiddleGreyLevel = 127.5;
         private const double GreyLevelsPerDacStep = 3;
         private const double RidgePeriod = 8;
+        private const double GradientPerProfileStep = 0.75;
 
+        private readonly FpcPixelCalibrationProfile _matchingProfile;
         private readonly Random _random = new Random(1);
         private PixelControl _pixelControl;
 
-        public SimulatedSensorApi()
+        public SimulatedSensorApi(FpcPixelCalibrationProfile matchingProfile)
         {
+            _matchingProfile = matchingProfile;
             HardwareReset();
         }
 
         /// <summary>Grey levels from valley to ridge of the finger on the sensor at pixel gain 0; 0 means no finger.</summary>
         public int FingerContrast { get; set; }
+
+        public FpcPixelCalibrationProfile AppliedProfile { get; private set; }
 
         public fpc_product_type_t SensorType
         {
@@ -59,13 +66,15 @@ namespace SensorApiNet
         {
             var middle = MiddleGreyLevel + GreyLevelsPerDacStep * (_pixelControl.DacOffset - StartDacOffset);
             var spread = 1 + _pixelControl.PixelGain / 2.0;
+            var gradient = GradientPerProfileStep * Math.Abs(AppliedProfile - _matchingProfile);
             var pixels = new byte[FrameSize * FrameSize];
             for (var y = 0; y < FrameSize; y++)
             {
                 for (var x = 0; x < FrameSize; x++)
                 {
                     var ridges = FingerContrast / 2.0 * Math.Sin(2 * Math.PI * (x + y / 2.0) / RidgePeriod);
-                    var value = middle + spread * ridges + _random.NextDouble() - 0.5;
+                    var unevenness = gradient * (y / (FrameSize - 1.0) - 0.5);
+                    var value = middle + spread * (ridges + unevenness) + 2 * _random.NextDouble() - 1;
                     pixels[y * FrameSize + x] = (byte)Math.Clamp(Math.Round(value), 0, 255);
                 }
             }
@@ -75,6 +84,7 @@ namespace SensorApiNet
         public void HardwareReset()
         {
             _pixelControl = new PixelControl { DacOffset = StartDacOffset };
+            AppliedProfile = FpcPixelCalibrationProfile.PlainBackground;
         }
 
         public void RestartSensor()
@@ -93,6 +103,7 @@ namespace SensorApiNet
 
         public void ApplyPixelCalibrationProfile(FpcPixelCalibrationProfile profile)
         {
+            AppliedProfile = profile;
         }
 
         public void CalibrateClock()

@@ -3,6 +3,7 @@ using Imaging.Models;
 using Integration.Sensor.Data;
 using Integration.Sensor.Models;
 using SensorApiNet;
+using SensorApiNet.Enums;
 using Xunit;
 
 namespace Integration.Sensor.Tests
@@ -21,7 +22,7 @@ namespace Integration.Sensor.Tests
         [InlineData(40, 7)]
         public void DoCalibrationCentresTheCroppedHistogramAndBringsItsWidthIntoRange(byte startDacOffset, byte startPixelGain)
         {
-            var sensor = new SimulatedSensorApi { FingerContrast = 80 };
+            var sensor = new SimulatedSensorApi(FpcPixelCalibrationProfile.Profile5) { FingerContrast = 80 };
             var exposureControl = ExposureControl(sensor, startDacOffset, startPixelGain);
             var imagesCaptured = 0;
             exposureControl.ImageCaptured += image => imagesCaptured++;
@@ -41,7 +42,7 @@ namespace Integration.Sensor.Tests
         [Fact]
         public void DoCalibrationEndsAtTheHighestPixelGainWhenTheFingerIsTooFaint()
         {
-            var exposureResult = ExposureControl(new SimulatedSensorApi { FingerContrast = 30 }, 10, 0).DoCalibration();
+            var exposureResult = ExposureControl(new SimulatedSensorApi(FpcPixelCalibrationProfile.Profile5) { FingerContrast = 30 }, 10, 0).DoCalibration();
 
             Assert.Equal(7, exposureResult.PixelControl.PixelGain);
         }

@@ -1,8 +1,11 @@
 using System;
+using FpcCCore;
 using FpcCCore.Imaging;
 using FpcCCore.Imaging.Interface;
 using Integration.Sensor.Data;
 using Integration.Sensor.Models;
+using Logger;
+using SensorApiNet;
 using SensorApiNet.Enums;
 using Xunit;
 
@@ -10,6 +13,16 @@ namespace Integration.Sensor.Tests
 {
     public class PixelCalibrationTests
     {
+        private class ErrorCountingLog : ILog
+        {
+            public int Errors { get; private set; }
+
+            public void Error(string message, Exception exception, string source)
+            {
+                Errors++;
+            }
+        }
+
         private static IFpcBitmap Frame(Func<int, byte> rowValue)
         {
             var pixels = new byte[192 * 192];
@@ -46,6 +59,29 @@ namespace Integration.Sensor.Tests
             }
 
             Assert.Equal(expected, decision.GetBestProfile());
+        }
+
+        [Fact]
+        public void RunPixelCalibrationAppliesTheSensorsMatchingProfile()
+        {
+            var sensor = new SimulatedSensorApi(FpcPixelCalibrationProfile.Profile5);
+
+            new PixelCalibration(sensor, new PerformanceCalculations(), new CaptureProfileImages(), new PixelCalibrationDecision()).RunPixelCalibration();
+
+            Assert.Equal(FpcPixelCalibrationProfile.Profile5, sensor.AppliedProfile);
+        }
+
+        [Theory]
+        [InlineData(fpc_product_type_t.FPC_PRODUCT_TYPE_192X192, FpcPixelCalibrationProfile.Profile5, 0)]
+        [InlineData((fpc_product_type_t)99, FpcPixelCalibrationProfile.Profile4, 1)]
+        public void ProdTestLibPixelCalibrationReturnsTheMatchingProfileOrLogsAndFallsBackToProfile4(fpc_product_type_t productType, FpcPixelCalibrationProfile expected, int expectedErrors)
+        {
+            var log = new ErrorCountingLog();
+
+            var profile = new ProdTestLibPixelCalibration(log).GetBestPerformingCalibrationProfile(productType, new SimulatedSensorApi(FpcPixelCalibrationProfile.Profile5));
+
+            Assert.Equal(expected, profile);
+            Assert.Equal(expectedErrors, log.Errors);
         }
     }
 }
