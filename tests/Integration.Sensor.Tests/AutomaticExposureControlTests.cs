@@ -19,7 +19,8 @@ namespace Integration.Sensor.Tests
 
         [Theory]
         [InlineData(10, 0)]
-        [InlineData(40, 7)]
+        [InlineData(10, 4)]
+        [InlineData(40, 4)]
         public void DoCalibrationCentresTheCroppedHistogramAndBringsItsWidthIntoRange(byte startDacOffset, byte startPixelGain)
         {
             var sensor = new SimulatedSensorApi(FpcPixelCalibrationProfile.Profile5) { FingerContrast = 80 };
