@@ -49,10 +49,10 @@ namespace Integration.Sensor.Tests
         [Theory]
         [InlineData(6.0, FpcPixelCalibrationProfile.Profile3)]
         [InlineData(6.1, FpcPixelCalibrationProfile.Profile4)]
-        public void PixelCalibrationDecisionPicksTheLowestScoreUnlessAnyIsOverSix(double highestScore, FpcPixelCalibrationProfile expected)
+        public void PixelCalibrationDecisionPicksTheLowestScoreUnlessItIsOverSix(double lowestScore, FpcPixelCalibrationProfile expected)
         {
             var decision = new PixelCalibrationDecision();
-            var scores = new[] { 2, highestScore, 0.5, 1, 3 };
+            var scores = new[] { 9, 7, lowestScore, 8, 10 };
             for (var i = 0; i < scores.Length; i++)
             {
                 decision.Add((FpcPixelCalibrationProfile)i, new PerformanceIndicator(0, 0, 0, 0, scores[i]));

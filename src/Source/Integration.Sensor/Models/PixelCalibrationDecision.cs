@@ -36,7 +36,7 @@ namespace Integration.Sensor.Models
         {
             var orderedProfiles = _performanceProfiles.OrderBy(p => p.PerformanceSum).ToArray();
 
-            if (orderedProfiles.Last().PerformanceSum > MaxPerformanceSum)
+            if (orderedProfiles.First().PerformanceSum > MaxPerformanceSum)
             {
                 return FallbackProfile;
             }
