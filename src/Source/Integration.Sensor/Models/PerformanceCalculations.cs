@@ -24,14 +24,14 @@ namespace Integration.Sensor.Models
             var slope = CalculateSlope(testCapImage, fitDataFromColumn);
             var fitDataArrayFromColumn = ConvertColumnFitDataToArrays(fitDataFromColumn, testCapImage.Width, testCapImage.Height);
 
-            var fitDataFromRow = GetFitDataArray(fitDataArrayFromColumn);
+            var fitDataImageFromColumn = GetFitDataArray(fitDataArrayFromColumn);
 
-            var rowFitData = GetRowFitData(fitDataFromRow, testCapImage.Width, testCapImage.Height);
+            var rowFitData = GetRowFitData(fitDataImageFromColumn, testCapImage.Width, testCapImage.Height);
             var fitDataArrayFromRow = ConvertRowFitDataToArrays(rowFitData, testCapImage.Width, testCapImage.Height);
             var substractedFitData = SubstractFitData(fitDataArrayFromColumn, fitDataArrayFromRow);
 
             var mismatch = Statistics.PopulationStandardDeviation(GetTopRow(substractedFitData));
-            var noiseImage = CreateNoiseImage(testCapImage, fitDataFromRow);
+            var noiseImage = CreateNoiseImage(testCapImage, fitDataImageFromColumn);
             var topNoise = Statistics.PopulationStandardDeviation(GetPixelsFromRows(noiseImage, 5, 15, testCapImage.Width));
             var bottomNoise = Statistics.PopulationStandardDeviation(GetPixelsFromRows(noiseImage, 177, 187, testCapImage.Width));
             var performanceSum = CalculateImagePerformanceSum(mismatch, topNoise, bottomNoise, slope);
@@ -207,13 +207,13 @@ namespace Integration.Sensor.Models
             for (var columnIndex = 0; columnIndex < testCapImage.Width; columnIndex++)
             {
                 var entireColumn = GetEntireColumn(testCapImage, columnIndex);
-                var fitDataFromRow = GetFitData(hIndex, entireColumn);
-                fitData.Add(columnIndex, fitDataFromRow);
+                var fitDataFromColumn = GetFitData(hIndex, entireColumn);
+                fitData.Add(columnIndex, fitDataFromColumn);
             }
             return fitData;
         }
 
-        private static double CalculateSlope(IFpcBitmap testCapImage, Dictionary<int, double[]> imageSlope)
+        private static double CalculateSlope(IFpcBitmap testCapImage, Dictionary<int, double[]> columnFitData)
         {
             var indexTop = 0;
             var indexBottom = testCapImage.Height - 1;
@@ -222,8 +222,8 @@ namespace Integration.Sensor.Models
 
             for (var colIndex = 0; colIndex < testCapImage.Width; colIndex++)
             {
-                topSlope[colIndex] = imageSlope[colIndex][indexTop];
-                bottomSlope[colIndex] = imageSlope[colIndex][indexBottom];
+                topSlope[colIndex] = columnFitData[colIndex][indexTop];
+                bottomSlope[colIndex] = columnFitData[colIndex][indexBottom];
             }
 
             var topSlopeAvg = topSlope.Average();
