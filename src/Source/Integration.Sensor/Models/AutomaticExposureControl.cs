@@ -304,12 +304,12 @@ namespace Integration.Sensor.Models
                 OnLogOutput($"**** Saturated pixels (Not even preasure) ********");
             }
             var distanceLeftOrigin = low;
-            var distanceFromRightEndLow = (MaxPixelValue - high);
+            var distanceFromRightEnd = (MaxPixelValue - high);
 
-            var inexactDistanceFromCenter = (distanceFromRightEndLow - distanceLeftOrigin) / 2;
+            var inexactDistanceFromCenter = (distanceFromRightEnd - distanceLeftOrigin) / 2;
 
 
-            OnLogOutput($"L {distanceLeftOrigin}   H {distanceFromRightEndLow}, Distance: {inexactDistanceFromCenter}");
+            OnLogOutput($"L {distanceLeftOrigin}   H {distanceFromRightEnd}, Distance: {inexactDistanceFromCenter}");
 
             return inexactDistanceFromCenter;
         }
